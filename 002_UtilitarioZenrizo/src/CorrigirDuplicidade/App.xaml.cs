@@ -1,0 +1,15 @@
+using System.Windows;
+using MahApps.Metro.Controls;
+using MahApps.Metro.SimpleChildWindow;
+using UtilitarioGeneratorView;
+
+namespace CorrigirDuplicidade
+{
+    /// <summary>
+    /// Interação lógica para App.xam
+    /// </summary>
+    public class App : Application
+    {
+
+    }
+}
