@@ -46,11 +46,11 @@ namespace UtilitarioGeneratorView
                 Dispatcher.Invoke(DispatcherPriority.Normal,
                     new Action(delegate
                     {
-                        // The shown prefix "Local Banco de Dados: " has 22 characters.
-                        // Substring(21) therefore returns the directory with one leading space.
+                        // The shown prefix "Local Banco de Dados: " has 22 characters, so
+                        // Substring(22) returns the directory as typed.
                         // This call replaces the Diretorio set in Loaded with a full connection
                         // string.
-                        conexao.ConexaoBancoDeDados(TxtLocalBancoDeDados.Text.Substring(21));
+                        conexao.ConexaoBancoDeDados(TxtLocalBancoDeDados.Text.Substring(22));
                     }));
 
                 TabelasGenerators tabelasGenerators = new TabelasGenerators();
