@@ -160,9 +160,9 @@ namespace UtilitarioCestView
                         IEnumerable<string> cestencontrado =
                             lstCest.Where(i => item.Ncm == i.Ncm).Select(i => i.listaCest.Single().ToString());
                         item.Cest = cestencontrado.Single().ToString();
-                        // Restores one lost leading zero, so a 6-digit CEST "12345" becomes
-                        // "012345"; shorter values gain only one zero.
-                        if (item.Cest.Length < 6)
+                        // A CEST has 7 digits; one of segments 01 to 09 loses its leading zero
+                        // as a number, so a 6-digit "100100" gets it back as "0100100".
+                        if (item.Cest.Length < 7)
                         {
                             item.Cest = "0" + item.Cest;
                         }
