@@ -79,6 +79,23 @@ namespace UtilitarioZenrizo.Tests
         }
 
         [Fact]
+        public void GerarFinanceiro_QuitaSoAguardandoComVencimentoNoDiaDaInclusao()
+        {
+            Banco.Executar(
+                "insert into PAGARRECEBER (ID, DATAINCLUSAO, DOCUMENTO, PARCELA, DATAHORA, VALOR, DATAVENCIMENTO, MOVIMENTACAOID, SITUACAO, ESPECIEPAGAMENTOID, USUARIOID, CONTAID) " +
+                "values (3, '2026-03-05', '123', '3/4', '2026-03-05 14:00:00', 25, '2026-03-20', 1, 'Aguardando', 3, 4, 5)",
+                "insert into PAGARRECEBER (ID, DATAINCLUSAO, DOCUMENTO, PARCELA, DATAHORA, VALOR, DATAVENCIMENTO, MOVIMENTACAOID, SITUACAO, ESPECIEPAGAMENTOID, USUARIOID, CONTAID) " +
+                "values (4, '2026-03-05', '123', '4/4', '2026-03-05 14:00:00', 25, '2026-03-05', 1, 'Cancelados', 3, 4, 5)");
+
+            CorrigirNfe.Corrigir("123", new DateTime(2026, 3, 5, 14, 7, 9), "135260000000013", "Corrigir", NfeVenda, false, true);
+
+            // Same month on another day stays Aguardando; only Aguardando rows are settled.
+            Assert.Equal("Quitados|Pendentes|Aguardando|Cancelados", Lista("SITUACAO", "PAGARRECEBER", "MOVIMENTACAOID = 1"));
+            Assert.Equal(1, Convert.ToInt32(Banco.Valor("select count(*) from HISTORICOPAGARRECEBER")));
+            Assert.Equal(10m, Estoque(1));
+        }
+
+        [Fact]
         public void AdicionarStatus_CanceladoComAumentarEstoque()
         {
             CorrigirNfe.AdicionarStatus("123", "135260000000010", NfeVenda, 1, true);
