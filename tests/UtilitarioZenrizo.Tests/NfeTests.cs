@@ -56,6 +56,18 @@ namespace UtilitarioZenrizo.Tests
         {
             Assert.Equal(Chave, CorrigirNfe.VerificarNumeroChave("123", NfeVenda));
             Assert.Equal("123", CorrigirNfe.VerificarNumeroChave(Chave, NfeVenda));
+
+            // The login is the one ISC_USER and ISC_PASSWORD set, not a fixed one.
+            Environment.SetEnvironmentVariable("ISC_PASSWORD", "outrasenha");
+            try
+            {
+                CorrigirNfe.IniciarConexao(Banco.Servidor);
+                Assert.Contains("password", Assert.Throws<Exception>(() => CorrigirNfe.VerificarNumeroChave("123", NfeVenda)).Message);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ISC_PASSWORD", null);
+            }
         }
 
         [Fact]

@@ -16,7 +16,8 @@ namespace UtilitarioCestView.Firebird
         public void ConexaoBancoDeDados(string ip)
         {
             var diretorio =
-                "User=SYSDBA;Password=masterkey;Database=ZENRIZOG5;DataSource =" + ip +
+                "User=" + (Environment.GetEnvironmentVariable("ISC_USER") ?? "SYSDBA") + ";Password=" +
+                (Environment.GetEnvironmentVariable("ISC_PASSWORD") ?? "masterkey") + ";Database=ZENRIZOG5;DataSource =" + ip +
                 ";Port=3050;Dialect=3;Charset=NONE;";
             AcessoFirebird.GetInstancia().Diretorio = diretorio;
         }

@@ -13,11 +13,12 @@ namespace UtilitarioNfeView.Firebird
     {
         /// <summary>
         /// Stores the connection string on the shared AcessoFirebird instance. Only the server
-        /// address varies; database, port, dialect and charset are fixed.
+        /// address and the login (ISC_USER, ISC_PASSWORD; SYSDBA, masterkey when unset) vary;
+        /// database, port, dialect and charset are fixed.
         /// </summary>
         public static void ConexaoBancoDeDados(string ip)
         {
-            AcessoFirebird.GetInstancia().Diretorio = @"User=SYSDBA;Password=masterkey;Database=ZENRIZOG5;DataSource =" + ip + ";Port=3050;Dialect=3;Charset=NONE;";
+            AcessoFirebird.GetInstancia().Diretorio = "User=" + (Environment.GetEnvironmentVariable("ISC_USER") ?? "SYSDBA") + ";Password=" + (Environment.GetEnvironmentVariable("ISC_PASSWORD") ?? "masterkey") + ";Database=ZENRIZOG5;DataSource =" + ip + ";Port=3050;Dialect=3;Charset=NONE;";
         }
 
         /// <summary>
