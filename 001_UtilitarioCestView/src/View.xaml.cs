@@ -93,7 +93,7 @@ namespace UtilitarioCestView
             catch (Exception exception)
             {
                 MessageBox.Show(exception.Message, "Erro no método ObterListaDoArquivoDbf");
-                return listaResultado;
+                return null;
             }
         }
         public System.Collections.Generic.List<ResumoProduto> ObterListaProdutosSemCest()
@@ -113,17 +113,19 @@ namespace UtilitarioCestView
             }
         }
 
-        public void ExecutaAtualizacaoCest(System.Collections.Generic.List<ResumoProduto> lista)
+        public bool ExecutaAtualizacaoCest(System.Collections.Generic.List<ResumoProduto> lista)
         {
             try
             {
                 ConexaoFirebird connFirebird = new ConexaoFirebird();
                 connFirebird.ConexaoBancoDeDados(_diretorio);
                 connFirebird.AtualizarCest(lista);
+                return true;
             }
             catch (Exception exception)
             {
                 MessageBox.Show(exception.Message, "Erro ao atualizar produtos.");
+                return false;
             }
         }
 
@@ -134,8 +136,17 @@ namespace UtilitarioCestView
         private void BtnConfirma_Click(object sender, RoutedEventArgs e)
         {
             DataTable dt = new DataTable();
-            
+            // Each confirm rescans the products, so the lists start empty.
+            listaInserir.Clear();
+            listaSemCest.Clear();
+            listaPedirCest.Clear();
+
             var lstCest = ObterListaDoArquivo();
+            // Without the reference table no product can be matched.
+            if (lstCest == null)
+            {
+                return;
+            }
             var lstProdutos = ObterListaProdutosSemCest();
             var lstCestComMaisDeUmaInformacao = lstCest.Where(i => i.Ncm.Length < 8).ToList();
             foreach (ResumoProduto item in lstProdutos)
@@ -174,7 +185,11 @@ namespace UtilitarioCestView
             // An empty list means this is the first pass.
             if (lstListaNcm.Items.Count == 0)
             {
-                ExecutaAtualizacaoCest(listaInserir);
+                // Nothing was saved, so the procedure stops here and a new confirm retries it.
+                if (!ExecutaAtualizacaoCest(listaInserir))
+                {
+                    return;
+                }
                 listaInserir.Clear();
             }
             else
@@ -190,9 +205,16 @@ namespace UtilitarioCestView
                         // blank.
                         item.Cest = DBNull.Value.ToString();
                     }
+                    else if (item.Cest.Length < 7)
+                    {
+                        item.Cest = "0" + item.Cest;
+                    }
                 }
 
-                ExecutaAtualizacaoCest(listaPedirCest);
+                if (!ExecutaAtualizacaoCest(listaPedirCest))
+                {
+                    return;
+                }
                 listaComCest.Clear();
                 listaPedirCest.Clear();
                 lstListaNcm.Visibility = Visibility.Hidden;
