@@ -108,8 +108,8 @@ namespace UtilitarioCestView
             }
             catch
             {
-                // A conversion failure returns the partly filled object rather than throwing.
-                return obj;
+                // A conversion failure is passed on rather than returning a partly filled object.
+                throw;
             }
         }
     }
