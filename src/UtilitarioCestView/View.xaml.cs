@@ -41,7 +41,7 @@ namespace UtilitarioCestView
         {
             try
             {
-                AcessoFirebird.GetInstancia().Diretorio = _diretorio;
+                AcessoFirebird.GetInstancia().StringConexao = _diretorio;
                 AcessoDbf.ConexaoArquivoDbf(_nomeDiretorio, _nomeArquvo);
             }
             catch (Exception exception)

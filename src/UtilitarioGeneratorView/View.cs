@@ -48,8 +48,8 @@ namespace UtilitarioGeneratorView
                     {
                         // The shown prefix "Local Banco de Dados: " has 22 characters, so
                         // Substring(22) returns the directory as typed.
-                        // This call replaces the Diretorio set in Loaded with a full connection
-                        // string.
+                        // This call replaces the StringConexao set in Loaded with a full
+                        // connection string.
                         conexao.ConexaoBancoDeDados(TxtLocalBancoDeDados.Text.Substring(22));
                     }));
 
@@ -128,7 +128,7 @@ namespace UtilitarioGeneratorView
             TxtLocalBancoDeDados.Text = "Local Banco de Dados: " + _diretorio;
             // The shared instance holds this directory until ConexaoBancoDeDados overwrites it
             // with a full connection string.
-            AcessoFirebird.GetInstancia().Diretorio = _diretorio;
+            AcessoFirebird.GetInstancia().StringConexao = _diretorio;
         }
         #endregion
     }

@@ -22,10 +22,8 @@ namespace UtilitarioCestView.Dbf
 
         public VfpConnection GetConexaoDbf()
         {
-            string sqlBuilder = Conexao;
             // Each call returns a new unopened connection that the caller disposes.
-            var conexaodbf = new VfpConnection(sqlBuilder);
-            return conexaodbf;
+            return new VfpConnection(Conexao);
         }
     }
 }

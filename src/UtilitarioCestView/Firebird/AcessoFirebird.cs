@@ -10,9 +10,9 @@ namespace UtilitarioCestView.Firebird
     {
         private static readonly AcessoFirebird InstanciaFirebird = new AcessoFirebird();
         /// <summary>
-        /// Holds a full connection string despite the name; every connection built here reads it.
+        /// The connection string that every connection built here reads.
         /// </summary>
-        public string Diretorio;
+        public string StringConexao;
 
         public static AcessoFirebird GetInstancia()
         {
@@ -21,10 +21,8 @@ namespace UtilitarioCestView.Firebird
 
         public FbConnection GetConexao()
         {
-            string sqlBuilder = Diretorio;
             // Returns a new, unopened connection; the caller owns opening and disposing it.
-            var conexao = new FbConnection(sqlBuilder);
-            return conexao;
+            return new FbConnection(StringConexao);
         }
     }
 }

@@ -15,11 +15,10 @@ namespace UtilitarioCestView.Firebird
         /// </summary>
         public void ConexaoBancoDeDados(string ip)
         {
-            var diretorio =
+            AcessoFirebird.GetInstancia().StringConexao =
                 "User=" + (Environment.GetEnvironmentVariable("ISC_USER") ?? "SYSDBA") + ";Password=" +
                 (Environment.GetEnvironmentVariable("ISC_PASSWORD") ?? "masterkey") + ";Database=ZENRIZOG5;DataSource =" + ip +
                 ";Port=3050;Dialect=3;Charset=NONE;";
-            AcessoFirebird.GetInstancia().Diretorio = diretorio;
         }
 
          /// <summary>

@@ -3,15 +3,15 @@ using FirebirdSql.Data.FirebirdClient;
 namespace UtilitarioGeneratorView.Firebird
 {
     /// <summary>
-    /// One shared instance for the whole process. Diretorio is the connection string used by every
-    /// new connection.
+    /// One shared instance for the whole process. StringConexao is the connection string used by
+    /// every new connection.
     /// </summary>
     public class AcessoFirebird
     {
         //Variável estática que recebe a instância da classe;
         private static readonly AcessoFirebird InstanciaFirebird = new AcessoFirebird();
 
-        public string Diretorio;
+        public string StringConexao;
         
         /// <summary>
         /// Método que retornar a instancia da classe AcessoFirebird  
@@ -28,9 +28,7 @@ namespace UtilitarioGeneratorView.Firebird
         /// </summary>
         public FbConnection GetConexao()
         {
-            string connectionString = Diretorio;
-            var conexao = new FbConnection(connectionString);
-            return conexao;
+            return new FbConnection(StringConexao);
         }
 
         #endregion

@@ -15,7 +15,7 @@ namespace UtilitarioGeneratorView.Firebird
         {
             // Replaces the shared connection string, so this must run before any query. Every
             // later connection goes to this server on port 3050.
-            AcessoFirebird.GetInstancia().Diretorio = "User=" + (Environment.GetEnvironmentVariable("ISC_USER") ?? "SYSDBA") + ";Password=" + (Environment.GetEnvironmentVariable("ISC_PASSWORD") ?? "masterkey") + ";Database=ZENRIZOG5;DataSource =" + ip + ";Port=3050;Dialect=3;Charset=NONE;";
+            AcessoFirebird.GetInstancia().StringConexao = "User=" + (Environment.GetEnvironmentVariable("ISC_USER") ?? "SYSDBA") + ";Password=" + (Environment.GetEnvironmentVariable("ISC_PASSWORD") ?? "masterkey") + ";Database=ZENRIZOG5;DataSource =" + ip + ";Port=3050;Dialect=3;Charset=NONE;";
         }
 
         #endregion Banco de Dados

@@ -9,7 +9,7 @@ namespace UtilitarioNfeView.Firebird
         /// </summary>
         private static readonly AcessoFirebird InstanciaFirebird = new AcessoFirebird();
 
-        public string Diretorio;
+        public string StringConexao;
 
         public static AcessoFirebird GetInstancia()
         {
@@ -21,7 +21,7 @@ namespace UtilitarioNfeView.Firebird
         /// </summary>
         public FbConnection GetConexao()
         {
-            return new FbConnection(Diretorio);
+            return new FbConnection(StringConexao);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace UtilitarioNfeView.Firebird
         /// </summary>
         public static void ConexaoBancoDeDados(string ip)
         {
-            AcessoFirebird.GetInstancia().Diretorio = "User=" + (Environment.GetEnvironmentVariable("ISC_USER") ?? "SYSDBA") + ";Password=" + (Environment.GetEnvironmentVariable("ISC_PASSWORD") ?? "masterkey") + ";Database=ZENRIZOG5;DataSource =" + ip + ";Port=3050;Dialect=3;Charset=NONE;";
+            AcessoFirebird.GetInstancia().StringConexao = "User=" + (Environment.GetEnvironmentVariable("ISC_USER") ?? "SYSDBA") + ";Password=" + (Environment.GetEnvironmentVariable("ISC_PASSWORD") ?? "masterkey") + ";Database=ZENRIZOG5;DataSource =" + ip + ";Port=3050;Dialect=3;Charset=NONE;";
         }
 
         /// <summary>
