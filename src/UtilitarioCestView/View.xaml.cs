@@ -13,7 +13,7 @@ namespace UtilitarioCestView
 {
     public partial class View
     {
-        private readonly string _diretorio;
+        private readonly string _ip;
         private readonly string _nomeArquvo = "TABELACEST";
         private string _nomeDiretorio = null;
 
@@ -29,9 +29,9 @@ namespace UtilitarioCestView
         /// Products whose NCM appears in several reference rows, so the user must choose.
         /// </summary>
         private readonly List<ResumoProduto> listaPedirCest = new List<ResumoProduto>();
-        public View(string diretorio)
+        public View(string ip)
         {
-            _diretorio = diretorio;
+            _ip = ip;
             InitializeComponent();
             // The DBF reference table is read from the application's own folder.
             _nomeDiretorio = AppDomain.CurrentDomain.BaseDirectory.ToString();
@@ -41,7 +41,7 @@ namespace UtilitarioCestView
         {
             try
             {
-                AcessoFirebird.GetInstancia().StringConexao = _diretorio;
+                AcessoFirebird.GetInstancia().StringConexao = _ip;
                 AcessoDbf.ConexaoArquivoDbf(_nomeDiretorio, _nomeArquvo);
             }
             catch (Exception exception)
@@ -102,7 +102,7 @@ namespace UtilitarioCestView
             try
             {
                 ConexaoFirebird connFirebird = new ConexaoFirebird();
-                connFirebird.ConexaoBancoDeDados(_diretorio);
+                connFirebird.ConexaoBancoDeDados(_ip);
                 lista = connFirebird.ObterListaRelacaoProdutoNcm();
                 return lista;
             }
@@ -118,7 +118,7 @@ namespace UtilitarioCestView
             try
             {
                 ConexaoFirebird connFirebird = new ConexaoFirebird();
-                connFirebird.ConexaoBancoDeDados(_diretorio);
+                connFirebird.ConexaoBancoDeDados(_ip);
                 connFirebird.AtualizarCest(lista);
                 return true;
             }

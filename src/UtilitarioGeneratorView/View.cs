@@ -15,13 +15,13 @@ namespace UtilitarioGeneratorView
         /// Set once by the caller; Loaded copies it into the shared AcessoFirebird instance and
         /// shows it on screen.
         /// </summary>
-        private readonly string _diretorio;
+        private readonly string _ip;
         private readonly List<object> _generators = new List<object>();
         private readonly List<object> _tabelas = new List<object>();
         
-        public View(string diretorio)
+        public View(string ip)
         {
-            _diretorio = diretorio;
+            _ip = ip;
             InitializeComponent();
         }
         #endregion
@@ -47,7 +47,7 @@ namespace UtilitarioGeneratorView
                     new Action(delegate
                     {
                         // The shown prefix "Local Banco de Dados: " has 22 characters, so
-                        // Substring(22) returns the directory as typed.
+                        // Substring(22) returns the address as typed.
                         // This call replaces the StringConexao set in Loaded with a full
                         // connection string.
                         conexao.ConexaoBancoDeDados(TxtLocalBancoDeDados.Text.Substring(22));
@@ -125,10 +125,10 @@ namespace UtilitarioGeneratorView
 
         private void ChildWindow_Loaded(object sender, RoutedEventArgs e)
         {
-            TxtLocalBancoDeDados.Text = "Local Banco de Dados: " + _diretorio;
-            // The shared instance holds this directory until ConexaoBancoDeDados overwrites it
+            TxtLocalBancoDeDados.Text = "Local Banco de Dados: " + _ip;
+            // The shared instance holds this address until ConexaoBancoDeDados overwrites it
             // with a full connection string.
-            AcessoFirebird.GetInstancia().StringConexao = _diretorio;
+            AcessoFirebird.GetInstancia().StringConexao = _ip;
         }
         #endregion
     }
