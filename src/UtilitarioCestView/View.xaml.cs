@@ -14,7 +14,7 @@ namespace UtilitarioCestView
     public partial class View
     {
         private readonly string _ip;
-        private readonly string _nomeArquvo = "TABELACEST";
+        private readonly string _nomeArquivo = "TABELACEST";
         private string _nomeDiretorio = null;
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace UtilitarioCestView
             _ip = ip;
             InitializeComponent();
             // The DBF reference table is read from the application's own folder.
-            _nomeDiretorio = AppDomain.CurrentDomain.BaseDirectory.ToString();
+            _nomeDiretorio = AppDomain.CurrentDomain.BaseDirectory;
         }
 
         private void ChildWindow_Loaded(object sender, RoutedEventArgs e)
@@ -42,7 +42,7 @@ namespace UtilitarioCestView
             try
             {
                 AcessoFirebird.GetInstancia().StringConexao = _ip;
-                AcessoDbf.ConexaoArquivoDbf(_nomeDiretorio, _nomeArquvo);
+                AcessoDbf.ConexaoArquivoDbf(_nomeDiretorio, _nomeArquivo);
             }
             catch (Exception exception)
             {
@@ -58,14 +58,14 @@ namespace UtilitarioCestView
         /// Builds one entry per reference row, not per distinct NCM, so an NCM on three rows yields
         /// three entries, each listing all three CESTs.
         /// </summary>
-        public System.Collections.Generic.List<ResumoTabela> ObterListaDoArquivo()
+        public List<ResumoTabela> ObterListaDoArquivo()
         {
-            System.Collections.Generic.List<ResumoTabela> listaResultado = new System.Collections.Generic.List<ResumoTabela>();
-            System.Collections.Generic.List<Cest> listaCest = new System.Collections.Generic.List<Cest>();
+            List<ResumoTabela> listaResultado = new List<ResumoTabela>();
+            List<Cest> listaCest = new List<Cest>();
             try
             {
                 // Columns are read by position: index 0 is the CEST, index 1 the NCM.
-                DataTable dtCest = AcessoDbf.Tabela(_nomeArquvo);
+                DataTable dtCest = AcessoDbf.Tabela(_nomeArquivo);
                 foreach (DataRow row in dtCest.Rows)
                 {
                     Cest itemResumo = new Cest();
@@ -79,13 +79,13 @@ namespace UtilitarioCestView
                     // Single quotes are doubled so an NCM containing one still forms a valid
                     // filter expression.
                     DataRow[] rows = dtCest.Select("NCM='" + item.nNcm.Replace("'", "''") + "'");
-                    System.Collections.Generic.List<string> listaCest1 = new System.Collections.Generic.List<string>();
+                    List<string> listaCestDoNcm = new List<string>();
                     foreach (DataRow row in rows)
                     {
-                        listaCest1.Add(row.ItemArray[0].ToString());
+                        listaCestDoNcm.Add(row.ItemArray[0].ToString());
                     }
                     itemRetorno.Ncm = item.nNcm;
-                    itemRetorno.listaCest = listaCest1;
+                    itemRetorno.listaCest = listaCestDoNcm;
                     listaResultado.Add(itemRetorno);
                 }
                 return listaResultado;
@@ -96,9 +96,9 @@ namespace UtilitarioCestView
                 return null;
             }
         }
-        public System.Collections.Generic.List<ResumoProduto> ObterListaProdutosSemCest()
+        public List<ResumoProduto> ObterListaProdutosSemCest()
         {
-            System.Collections.Generic.List<ResumoProduto> lista = new System.Collections.Generic.List<ResumoProduto>();
+            List<ResumoProduto> lista = new List<ResumoProduto>();
             try
             {
                 ConexaoFirebird connFirebird = new ConexaoFirebird();
@@ -113,7 +113,7 @@ namespace UtilitarioCestView
             }
         }
 
-        public bool ExecutaAtualizacaoCest(System.Collections.Generic.List<ResumoProduto> lista)
+        public bool ExecutaAtualizacaoCest(List<ResumoProduto> lista)
         {
             try
             {
@@ -135,7 +135,6 @@ namespace UtilitarioCestView
         /// </summary>
         private void BtnConfirma_Click(object sender, RoutedEventArgs e)
         {
-            DataTable dt = new DataTable();
             // Each confirm rescans the products, so the lists start empty.
             listaInserir.Clear();
             listaSemCest.Clear();
@@ -148,7 +147,6 @@ namespace UtilitarioCestView
                 return;
             }
             var lstProdutos = ObterListaProdutosSemCest();
-            var lstCestComMaisDeUmaInformacao = lstCest.Where(i => i.Ncm.Length < 8).ToList();
             foreach (ResumoProduto item in lstProdutos)
             {
                 // Only products whose CEST reads as empty text are considered; a NULL column also
@@ -169,8 +167,8 @@ namespace UtilitarioCestView
                     else
                     {
                         IEnumerable<string> cestencontrado =
-                            lstCest.Where(i => item.Ncm == i.Ncm).Select(i => i.listaCest.Single().ToString());
-                        item.Cest = cestencontrado.Single().ToString();
+                            lstCest.Where(i => item.Ncm == i.Ncm).Select(i => i.listaCest.Single());
+                        item.Cest = cestencontrado.Single();
                         // A CEST has 7 digits; one of segments 01 to 09 loses its leading zero
                         // as a number, so a 6-digit "100100" gets it back as "0100100".
                         if (item.Cest.Length < 7)
@@ -194,7 +192,7 @@ namespace UtilitarioCestView
             }
             else
             {
-                System.Collections.Generic.List<ResumoTabela> listaComCest = lstListaNcm.Items.Cast<ResumoTabela>().Select(registro => registro).ToList();
+                List<ResumoTabela> listaComCest = lstListaNcm.Items.Cast<ResumoTabela>().ToList();
                 foreach (ResumoProduto item in listaPedirCest)
                 {
                     // Last picks the final entry for this NCM; a combo left unselected gives null.
