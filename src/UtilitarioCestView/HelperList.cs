@@ -50,21 +50,19 @@ namespace UtilitarioCestView
         /// </summary>
         public List<T> ConvertTo<T>(DataTable datatable) where T : new()
         {
-            List<T> Temp = new List<T>();
-            List<T> lstEmployees;
+            List<T> list = new List<T>();
             try
             {
                 List<string> columnsNames = new List<string>();
-                foreach (DataColumn DataColumn in datatable.Columns)
-                    columnsNames.Add(DataColumn.ColumnName);
-                Temp = datatable.AsEnumerable().ToList().ConvertAll<T>(row => getObject<T>(row, columnsNames));
-                lstEmployees = Temp;
+                foreach (DataColumn column in datatable.Columns)
+                    columnsNames.Add(column.ColumnName);
+                list = datatable.AsEnumerable().ToList().ConvertAll<T>(row => getObject<T>(row, columnsNames));
             }
             catch
             {
-                lstEmployees = Temp;
+                // The empty starting list is returned.
             }
-            return lstEmployees;
+            return list;
         }
         /// <summary>
         /// Column names match properties case-insensitively; empty cell text leaves the property at
