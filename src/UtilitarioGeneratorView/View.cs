@@ -35,7 +35,7 @@ namespace UtilitarioGeneratorView
         {
             // Stays false unless the whole loop finishes, so the success message appears only when
             // every generator was set.
-            bool? confirmacao = false;
+            bool confirmacao = false;
 
             try
             {
@@ -56,14 +56,14 @@ namespace UtilitarioGeneratorView
                 TabelasGenerators tabelasGenerators = new TabelasGenerators();
               string[]tabelasGeneratorsVetor = tabelasGenerators.ListaTabelasGenerators();
 
-                foreach (string tabeleGeneratorVetor in tabelasGeneratorsVetor)
+                foreach (string tabelaGenerator in tabelasGeneratorsVetor)
                 {
                     // Each entry must be "TABLE,GENERATOR". An entry without a comma throws at
                     // index 1 and stops the run.
-                    string[] tabelaGenVetor = tabeleGeneratorVetor.Split(',');
+                    string[] tabelaGenVetor = tabelaGenerator.Split(',');
 
                     var tabela = tabelaGenVetor[0];
-                    var generato = tabelaGenVetor[1];
+                    var generator = tabelaGenVetor[1];
 
                     contador++;
 
@@ -75,13 +75,13 @@ namespace UtilitarioGeneratorView
                     // An empty table gives '0' instead of NULL, so the generator is reset to 0. A
                     // table with max ID 150 gives "SET GENERATOR X TO 150", and the next generated
                     // value is 151. Each table must have an ID column.
-                    var performance =
+                    var maiorId =
                         ConexaoFirebird.SelecionarInformacoes("select case when max(tabela.id) is not null then max(tabela.id) else '0' end from " +
                                                               tabela + " tabela");
 
                     // Row 0, column 0 always exists because the aggregate returns exactly one row.
-                    conexao.AtualizarInformacoes("SET GENERATOR " + generato + " TO " +
-                                                 performance.Rows[0].ItemArray[0].ToString().Trim());
+                    conexao.AtualizarInformacoes("SET GENERATOR " + generator + " TO " +
+                                                 maiorId.Rows[0].ItemArray[0].ToString().Trim());
                 }
                 Dispatcher.Invoke(DispatcherPriority.Normal,
                     new Action(delegate { TxtContador.Text = ""; }));
@@ -96,7 +96,7 @@ namespace UtilitarioGeneratorView
             }
             finally
             {
-                if (confirmacao == true)
+                if (confirmacao)
                 {
                     MessageBox.Show("Procedimento concluido com sucesso!");
                 }
