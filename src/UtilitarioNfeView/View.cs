@@ -8,7 +8,7 @@ namespace UtilitarioNfeView
         private bool _adicionarStatus;
         private bool _outros;
         private bool _baixarEstoque;
-        private bool _gerarFinaceiro;
+        private bool _gerarFinanceiro;
         private bool _aumentarEstoque;
         private bool _notaDeCompra;
 
@@ -169,7 +169,7 @@ namespace UtilitarioNfeView
             _adicionarStatus = RbxAdicionarStatus.IsChecked ?? false;
             _notaDeCompra = RbxNotaDeCompra.IsChecked ?? false;
             _baixarEstoque = CbxBaixarEstoque.IsChecked ?? false;
-            _gerarFinaceiro = CbxGerarFinanceiro.IsChecked ?? false;
+            _gerarFinanceiro = CbxGerarFinanceiro.IsChecked ?? false;
             _aumentarEstoque = CbxAumentarEstoque.IsChecked ?? false;
 
             try
@@ -203,7 +203,7 @@ namespace UtilitarioNfeView
                             throw new System.Exception("Protocolo não foi informado.");
                         }
 
-                        Metodos.CorrigirNfe.Corrigir(TxtNumero.Text, System.Convert.ToDateTime(TxtDataHora.Text), TxtProtocolo.Text, Tipo(), TipoNotaDeSaida(), _baixarEstoque, _gerarFinaceiro);
+                        Metodos.CorrigirNfe.Corrigir(TxtNumero.Text, System.Convert.ToDateTime(TxtDataHora.Text), TxtProtocolo.Text, Tipo(), TipoNotaDeSaida(), _baixarEstoque, _gerarFinanceiro);
                     }
                     else if (Tipo() == "Outros")
                     {
@@ -254,7 +254,7 @@ namespace UtilitarioNfeView
 
         private void CbxGerarFinanceiro_OnChecked(object sender, System.Windows.RoutedEventArgs e)
         {
-            _gerarFinaceiro = CbxGerarFinanceiro.IsChecked ?? false;
+            _gerarFinanceiro = CbxGerarFinanceiro.IsChecked ?? false;
         }
 
         private void CbxAumentarEstoque_Checked(object sender, System.Windows.RoutedEventArgs e)

@@ -28,7 +28,7 @@ namespace UtilitarioNfeView.Metodos
         }
 
         public static void Corrigir(string numeroChave, DateTime dataHoraEfetivacao, string protocolo, string tipo, string tipoNotaDeSaida, bool baixarEstoque,
-            bool gerarFinaceiro)
+            bool gerarFinanceiro)
         {
             var nfe = ObterNfe(numeroChave, tipoNotaDeSaida);
 
@@ -43,7 +43,7 @@ namespace UtilitarioNfeView.Metodos
             // updated.
             if (baixarEstoque) CorrigirProdutosNota(produtos);
 
-            if (gerarFinaceiro) CorrigirFinanceiroNota((int)nfe[0].ItemArray[0]);
+            if (gerarFinanceiro) CorrigirFinanceiroNota((int)nfe[0].ItemArray[0]);
         }
 
         public static string VerificarNumeroChave(string numeroChave, string tipoNotaDeSaida)
