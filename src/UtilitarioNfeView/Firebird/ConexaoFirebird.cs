@@ -74,14 +74,14 @@ namespace UtilitarioNfeView.Firebird
 
                            dataAdapter.Fill(data);
 
-                           DataTable constantes = data.Tables[0];
+                           DataTable tabela = data.Tables[0];
 
-                            if (constantes.Rows.Count == 0)
+                            if (tabela.Rows.Count == 0)
                             {
                                  throw new Exception("Nota Fiscal não foi localizada.");
                             }
 
-                           return constantes.Select();
+                           return tabela.Select();
                     }
                     catch (Exception ex)
                     {
@@ -114,9 +114,9 @@ namespace UtilitarioNfeView.Firebird
 
                     dataAdapter.Fill(data);
 
-                    DataTable constantes = data.Tables[0];
+                    DataTable tabela = data.Tables[0];
 
-                    return constantes.Select();
+                    return tabela.Select();
                 }
                 catch (Exception ex)
                 {
@@ -133,12 +133,12 @@ namespace UtilitarioNfeView.Firebird
         /// Rewrites only the newest event of the document, the one with the highest id, and marks
         /// it as the authorization event. The document's older events are left unchanged.
         /// </summary>
-        public static void AtualizarProtocolo(int movimentacacaoDocumentoFiscalId, string protocolo)
+        public static void AtualizarProtocolo(int movimentacaoDocumentoFiscalId, string protocolo)
         {
 
                 string sql = @"update movimentacaoeventonfe mnfe set mnfe.numeroprotocolo = @protocolo,mnfe.codigosituacao = '100', mnfe.descricaosituacao = 'Autorizado o uso da NF-e',mnfe.tipoeventonfe = 'AutorizacaoDeUsoNfe'";
 
-                string where = @" where mnfe.id = (select max(mnf.id) from movimentacaoeventonfe mnf where mnf.movimentacaodocumentofiscalid = mnfe.movimentacaodocumentofiscalid and mnf.movimentacaodocumentofiscalid = '" + movimentacacaoDocumentoFiscalId + "')";
+                string where = @" where mnfe.id = (select max(mnf.id) from movimentacaoeventonfe mnf where mnf.movimentacaodocumentofiscalid = mnfe.movimentacaodocumentofiscalid and mnf.movimentacaodocumentofiscalid = '" + movimentacaoDocumentoFiscalId + "')";
                 Atualizar(sql + where, new FbParameter("@protocolo", protocolo));
         }
 
@@ -186,9 +186,9 @@ namespace UtilitarioNfeView.Firebird
 
                             dataAdapter.Fill(data);
 
-                            DataTable constantes = data.Tables[0];
+                            DataTable tabela = data.Tables[0];
 
-                            return Convert.ToInt32(constantes.Rows[0].ItemArray[0]);
+                            return Convert.ToInt32(tabela.Rows[0].ItemArray[0]);
                     }
                     catch (Exception ex)
                     {
@@ -222,13 +222,13 @@ namespace UtilitarioNfeView.Firebird
 
                      dataAdapter.Fill(data);
 
-                     DataTable constantes = data.Tables[0];
+                     DataTable tabela = data.Tables[0];
 
                      // Delete only marks the loaded rows. dataAdapter.Update below then issues the
                      // DELETEs together with the new INSERTs.
-                     foreach (DataRow consDel in constantes.Rows)
+                     foreach (DataRow row in tabela.Rows)
                      {
-                          consDel.Delete();
+                          row.Delete();
                      }
 
                     string colunasSituacao = "Aguardando,Transmitido,Autorizado,Concluido";
@@ -244,14 +244,14 @@ namespace UtilitarioNfeView.Firebird
                     // The bound of 4 must match the number of entries in both lists above.
                     for (int i = 0; i < 4; i++)
                     {
-                        DataRow linha = constantes.NewRow();
+                        DataRow linha = tabela.NewRow();
                         linha["ID"] = ValorGenerator("movimentacaosituacaogen");
                         linha["SITUACAO"] = colunas[i];
                         linha["OBSERVACAO"] = dados[i];
                         linha["DATAHORA"] = DateTime.Now;
                         linha["MOVIMENTACAOID"] = movimentacaoId;
 
-                        constantes.Rows.Add(linha);
+                        tabela.Rows.Add(linha);
 
                     }
 
@@ -259,7 +259,7 @@ namespace UtilitarioNfeView.Firebird
                     // DELETE commands. Without it, Update throws.
                     var cmdBuilder = new FbCommandBuilder(dataAdapter);
 
-                    dataAdapter.Update(constantes);
+                    dataAdapter.Update(tabela);
 
                         
 
@@ -297,7 +297,7 @@ namespace UtilitarioNfeView.Firebird
 
                     dataAdapter.Fill(data);
 
-                    DataTable constantes = data.Tables[0];
+                    DataTable tabela = data.Tables[0];
 
                     string colunasSituacao = "Concluido,Cancelado";
                     string dadosSituacao = @"Nota Fiscal " + numero + " finalizada,Nota fiscal " + numero + " cancelada";
@@ -306,16 +306,16 @@ namespace UtilitarioNfeView.Firebird
 
                     var dados = dadosSituacao.Split(',');
 
-                        DataRow linha = constantes.NewRow();
+                        DataRow linha = tabela.NewRow();
                         linha["ID"] = ValorGenerator("movimentacaosituacaogen");
                         linha["SITUACAO"] = colunas[posicao];
                         linha["OBSERVACAO"] = dados[posicao];
                         linha["DATAHORA"] = DateTime.Now;
                         linha["MOVIMENTACAOID"] = movimentacaoId;
 
-                    constantes.Rows.Add(linha);
+                    tabela.Rows.Add(linha);
                     var cmdBuilder = new FbCommandBuilder(dataAdapter);
-                    dataAdapter.Update(constantes);
+                    dataAdapter.Update(tabela);
 
 
                 }
@@ -353,10 +353,10 @@ namespace UtilitarioNfeView.Firebird
 
                     dataAdapter.Fill(data);
 
-                    DataTable constantes = data.Tables[0];
+                    DataTable tabela = data.Tables[0];
 
                     
-                    foreach(DataRow row in constantes.Rows)
+                    foreach(DataRow row in tabela.Rows)
                     {
                         row.Delete();
                     }
@@ -365,7 +365,7 @@ namespace UtilitarioNfeView.Firebird
                     string dadosDescricao = @"Lote recebido com sucesso,Autorizado o uso da NF-e";
                     string eventos = "RetornoLoteNfe,AutorizacaoDeUsoNfe";
 
-                    var codigoCor = codigos.Split(',');
+                    var codigo = codigos.Split(',');
 
                     var descricao = dadosDescricao.Split(',');
 
@@ -373,23 +373,22 @@ namespace UtilitarioNfeView.Firebird
 
                     for (int i = 0; i < 2; i++)
                     {
-                        DataRow linha = constantes.NewRow();
+                        DataRow linha = tabela.NewRow();
                         linha["ID"] = ValorGenerator("movimentacaoeventonfegen");
                         linha["DATAHORA"] = DateTime.Now;
                         linha["NUMEROPROTOCOLO"] = protocolo;
-                        linha["CODIGOSITUACAO"] = codigoCor[i];
+                        linha["CODIGOSITUACAO"] = codigo[i];
                         linha["DESCRICAOSITUACAO"] = descricao[i];
                         linha["TIPOEVENTONFE"] = evento[i];
                         linha["MOVIMENTACAODOCUMENTOFISCALID"] = movimentacaoDocumentoFiscalId;
 
-                        constantes.Rows.Add(linha);
+                        tabela.Rows.Add(linha);
 
                     }
 
                    var cmdBuilder = new FbCommandBuilder(dataAdapter);
 
-                    // Update(DataSet) writes the table the adapter filled, the same one as
-                    // constantes.
+                    // Update(DataSet) writes the table the adapter filled, the same one as tabela.
                     dataAdapter.Update(data);
 
 
@@ -427,28 +426,28 @@ namespace UtilitarioNfeView.Firebird
 
                     dataAdapter.Fill(data);
 
-                    DataTable constantes = data.Tables[0];
+                    DataTable tabela = data.Tables[0];
 
                     string codigos = "100,135";
                     string dadosDescricao = @"Autorizado o uso da NF-e,Evento registrado e vinculado a NF-e";
                     string eventos = "AutorizacaoDeUsoNfe,EventoCancelamentoNfe";
 
-                    var codigoCor = codigos.Split(',');
+                    var codigo = codigos.Split(',');
 
                     var descricao = dadosDescricao.Split(',');
 
                     var evento = eventos.Split(',');
 
-                    DataRow linha = constantes.NewRow();
+                    DataRow linha = tabela.NewRow();
                         linha["ID"] = ValorGenerator("movimentacaoeventonfegen");
                         linha["DATAHORA"] = DateTime.Now;
                         linha["NUMEROPROTOCOLO"] = protocolo;
-                        linha["CODIGOSITUACAO"] = codigoCor[posicao];
+                        linha["CODIGOSITUACAO"] = codigo[posicao];
                         linha["DESCRICAOSITUACAO"] = descricao[posicao];
                         linha["TIPOEVENTONFE"] = evento[posicao];
                         linha["MOVIMENTACAODOCUMENTOFISCALID"] = movimentacaoDocumentoFiscalId;
 
-                        constantes.Rows.Add(linha);
+                        tabela.Rows.Add(linha);
 
                     var cmdBuilder = new FbCommandBuilder(dataAdapter);
 
@@ -490,10 +489,10 @@ namespace UtilitarioNfeView.Firebird
 
                     dataAdapter.Fill(data);
 
-                    DataTable constantes = data.Tables[0];
+                    DataTable tabela = data.Tables[0];
 
 
-                    DataRow linha = constantes.NewRow();
+                    DataRow linha = tabela.NewRow();
                     linha["ID"] =  ValorGenerator("historicopagarrecebergen");
                     linha["ATIVO"] = true;
                     linha["DATAINCLUSAO"] = dataInclusao;
@@ -508,11 +507,11 @@ namespace UtilitarioNfeView.Firebird
                     linha["CONTAID"] = contaId;
                     linha["USUARIOID"] = usuarioId;
 
-                    constantes.Rows.Add(linha);
+                    tabela.Rows.Add(linha);
 
                     var cmdBuilder = new FbCommandBuilder(dataAdapter);
 
-                    dataAdapter.Update(constantes);
+                    dataAdapter.Update(tabela);
 
                     // The id was assigned locally from the generator, so it holds the inserted key
                     // without a re-read.
@@ -553,9 +552,9 @@ namespace UtilitarioNfeView.Firebird
 
                     dataAdapter.Fill(data);
 
-                    DataTable constantes = data.Tables[0];
+                    DataTable tabela = data.Tables[0];
 
-                    foreach(DataRow linha in constantes.Rows)
+                    foreach(DataRow linha in tabela.Rows)
                     {
                         // Each row first gets a history text built from "00" followed by columns 3
                         // and 4, whatever its situation.
@@ -600,9 +599,9 @@ namespace UtilitarioNfeView.Firebird
             {
                 // Replace turns a culture decimal comma into the dot SQL expects. For example, a
                 // quantity printed as 2,5 becomes 2.5.
-                string sql = "update produtoempresa p set p.quantidade = p.quantidade - " + linha.ItemArray[1].ToString().Replace(',','.') + "";
+                string sql = "update produtoempresa p set p.quantidade = p.quantidade - " + linha.ItemArray[1].ToString().Replace(',','.');
 
-                string where =  @" where id = " + linha.ItemArray[0] + "";
+                string where =  @" where id = " + linha.ItemArray[0];
 
                 Atualizar(sql + where);
             }
@@ -617,9 +616,9 @@ namespace UtilitarioNfeView.Firebird
         {
             foreach (var linha in produtos)
             {
-                string sql = "update produtoempresa p set p.quantidade = p.quantidade + " + linha.ItemArray[1].ToString().Replace(',', '.') + "";
+                string sql = "update produtoempresa p set p.quantidade = p.quantidade + " + linha.ItemArray[1].ToString().Replace(',', '.');
 
-                string where = @" where id = " + linha.ItemArray[0] + "";
+                string where = @" where id = " + linha.ItemArray[0];
 
                 Atualizar(sql + where);
             }
