@@ -6,7 +6,7 @@ using UtilitarioGeneratorView;
 namespace CorrigirDuplicidade
 {
     /// <summary>
-    /// Interação lógica para App.xam
+    /// Interação lógica para App.xaml
     /// </summary>
     public class App : Application
     {

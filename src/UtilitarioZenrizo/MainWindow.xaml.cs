@@ -12,7 +12,7 @@ using UtilitarioNfeView;
 namespace UtilitarioZenrizo
 {
     /// <summary>
-    /// Interação lógica para MainWindow.xam
+    /// Interação lógica para MainWindow.xaml
     /// </summary>
     public partial class MainWindow : MetroWindow
     {
