@@ -77,8 +77,7 @@ namespace UtilitarioCestView.Dbf
                 {
                     DataTable dt = new DataTable();              
                     conexao.Open();
-                    string sql = sentenca;
-                    var comando = new VfpCommand(sql, conexao);
+                    var comando = new VfpCommand(sentenca, conexao);
                     var dataAdapter = new VfpDataAdapter(comando);                   
                     dataAdapter.Fill(dt);
                     return dt;
